@@ -1,0 +1,14 @@
+using b;
+
+internal partial class Module1
+{
+	internal unsafe static AdHideableDialogSettingsDictionary* ey;
+
+	internal unsafe static AdHideableDialogSettingsDictionary* ka(AdHideableDialogSettingsDictionary* r)
+	{
+		AdImpHideableDialogSettingsDictionary* imp = (AdImpHideableDialogSettingsDictionary*)@new(8uL);
+		InitSettingsHandle((u*)imp);
+		r->imp = imp;
+		return r;
+	}
+}
