@@ -84,7 +84,9 @@ public unsafe class ActiveTaskDialogTests
 		AdTaskDialogVerificationHandler handler = new AdTaskDialogVerificationHandler { vtable = vtable };
 		AdTaskDialog dialog;
 		ConstructPurgeDialog(&dialog, &handler);
+		calls = 0;
 		Assert.Equal(0, Module1.TaskDialogCallbackVista(null, 2u, 100uL, 0L, (long)dialog.imp));
+		Assert.Equal(1, calls);
 		Assert.Equal(2, lastNotification);
 		Module1.AdSetTaskDialogVerificationHandler(null);
 		Module1.DestructTaskDialog(&dialog);

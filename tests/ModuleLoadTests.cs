@@ -24,13 +24,12 @@ public unsafe class ModuleLoadTests
 		Module1.__onexitend_app_domain = Module1.EncodePointer(end + 1);
 
 		ModuleUninitializer._ModuleUninitializer.RunHandlers(null, EventArgs.Empty);
-		Module1.DomainUnload(null, EventArgs.Empty);
-
 		Assert.Equal(1, Module1.ExitHandled);
 		Assert.Equal(1, exits);
-		Assert.Equal(0, Module1.gd);
 		Assert.False(Module1.gc);
 		Assert.True(Module1.gu == null && Module1.__onexitbegin_app_domain == null);
+		Module1.DomainUnload(null, EventArgs.Empty);
+		Assert.Equal(0, Module1.gd);
 		Assert.False(Module1.IsLockInitialized());
 	}
 
