@@ -369,13 +369,13 @@ internal partial class Module1
 	internal unsafe static AdTaskDialog* ConstructTaskDialog(AdTaskDialog* r)
 	{
 		// The 472-byte size must match the delete in DestructTaskDialog. The finally frees the
-		// block only if ks threw.
+		// block only if ConstructTaskDialogImp threw.
 		AdTaskDialogImp* ptr = (AdTaskDialogImp*)@new(472uL);
 		bool flag = false;
 		AdTaskDialogImp* ptr2;
 		try
 		{
-			ptr2 = ((ptr != null) ? ks(ptr, r) : null);
+			ptr2 = ((ptr != null) ? ConstructTaskDialogImp(ptr, r) : null);
 			flag = true;
 		}
 		finally
@@ -395,7 +395,7 @@ internal partial class Module1
 		// The slot is nulled after freeing, so a second destruct call does nothing.
 		if ((ulong)ptr != 0L)
 		{
-			kt(ptr);
+			DestructTaskDialogImp(ptr);
 			delete(ptr, 472uL);
 			*(AdTaskDialogImp**)r = null;
 		}
@@ -403,32 +403,32 @@ internal partial class Module1
 
 	internal unsafe static void SetTaskDialogIndex(AdTaskDialog* r, int index)
 	{
-		ku(*(AdTaskDialogImp**)r, index);
+		ImpSetTaskDialogIndex(*(AdTaskDialogImp**)r, index);
 	}
 
 	internal unsafe static int LoadTaskDialogFromXaml(AdTaskDialog* r, char* pszXamlFile, char* pszDictKey, TASKDIALOG_KEYVALUE* pKeyValues, int nKeyValues)
 	{
-		return kw(*(AdTaskDialogImp**)r, pszXamlFile, pszDictKey, pKeyValues, nKeyValues);
+		return ImpLoadTaskDialogFromXaml(*(AdTaskDialogImp**)r, pszXamlFile, pszDictKey, pKeyValues, nKeyValues);
 	}
 
 	internal unsafe static int SetTaskDialogFlags(AdTaskDialog* r, int val)
 	{
-		return kz(*(AdTaskDialogImp**)r, val);
+		return ImpSetTaskDialogFlags(*(AdTaskDialogImp**)r, val);
 	}
 
 	internal unsafe static int SetTaskDialogWindowTitle(AdTaskDialog* r, char* pszVal)
 	{
-		return la(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogWindowTitle(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogMainInstruction(AdTaskDialog* r, char* pszVal)
 	{
-		return lb(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogMainInstruction(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogContentText(AdTaskDialog* r, char* pszVal)
 	{
-		return lc(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogContentText(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogMainIcon(AdTaskDialog* r, char* lpIconName)
@@ -438,7 +438,7 @@ internal partial class Module1
 		{
 			return 0;
 		}
-		return lh(*(AdTaskDialogImp**)r, hIcon);
+		return ImpSetTaskDialogMainIcon(*(AdTaskDialogImp**)r, hIcon);
 	}
 
 	internal unsafe static int SetTaskDialogMainIcon(AdTaskDialog* r, char* lpIconName, HINSTANCE__* hInstance)
@@ -448,7 +448,7 @@ internal partial class Module1
 		{
 			return 0;
 		}
-		return lh(*(AdTaskDialogImp**)r, hIcon);
+		return ImpSetTaskDialogMainIcon(*(AdTaskDialogImp**)r, hIcon);
 	}
 
 	internal unsafe static void EnableActiveTaskDialogButton(AdActiveTaskDialog* r, int buttonId, [MarshalAs(UnmanagedType.U1)] bool enable)
@@ -458,62 +458,62 @@ internal partial class Module1
 
 	internal unsafe static int SetTaskDialogFooterText(AdTaskDialog* r, char* pszVal)
 	{
-		return ln(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogFooterText(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogVerificationText(AdTaskDialog* r, char* pszVal)
 	{
-		return lo(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogVerificationText(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogExpandedInformation(AdTaskDialog* r, char* pszVal)
 	{
-		return lr(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogExpandedInformation(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogExpandedControlText(AdTaskDialog* r, char* pszVal)
 	{
-		return ls(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogExpandedControlText(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogRadioButtons(AdTaskDialog* r, _TASKDIALOG_BUTTON* pButtons, int nButtons)
 	{
-		return ly(*(AdTaskDialogImp**)r, pButtons, nButtons);
+		return ImpSetTaskDialogRadioButtons(*(AdTaskDialogImp**)r, pButtons, nButtons);
 	}
 
 	internal unsafe static int SetTaskDialogFooterIcon(AdTaskDialog* r, char* val, HINSTANCE__* hInstance)
 	{
-		return lz(*(AdTaskDialogImp**)r, val, hInstance);
+		return ImpSetTaskDialogFooterIcon(*(AdTaskDialogImp**)r, val, hInstance);
 	}
 
 	internal unsafe static int SetTaskDialogResource(AdTaskDialog* r, char* val, HINSTANCE__* hInstance)
 	{
-		return mb(*(AdTaskDialogImp**)r, val, hInstance);
+		return ImpSetTaskDialogResource(*(AdTaskDialogImp**)r, val, hInstance);
 	}
 
 	internal unsafe static int SetTaskDialogDefaultButton(AdTaskDialog* r, int nId)
 	{
-		return me(*(AdTaskDialogImp**)r, nId);
+		return ImpSetTaskDialogDefaultButton(*(AdTaskDialogImp**)r, nId);
 	}
 
 	internal unsafe static int SetTaskDialogCallbackData(AdTaskDialog* r, long pCallbackData)
 	{
-		return ml(*(AdTaskDialogImp**)r, pCallbackData);
+		return ImpSetTaskDialogCallbackData(*(AdTaskDialogImp**)r, pCallbackData);
 	}
 
 	internal unsafe static int SetTaskDialogVerification(AdTaskDialog* r, int bVerification)
 	{
-		return ld(*(AdTaskDialogImp**)r, bVerification);
+		return ImpSetTaskDialogVerification(*(AdTaskDialogImp**)r, bVerification);
 	}
 
 	internal unsafe static int SetTaskDialogCollapsedControlText(AdTaskDialog* r, char* pszVal)
 	{
-		return lg(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogCollapsedControlText(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int ShowTaskDialog(AdTaskDialog* r, HWND__* hParent, bool* bVerificationFlagChecked, int* nRadioButtonResult)
 	{
-		return mm(*(AdTaskDialogImp**)r, hParent, bVerificationFlagChecked, nRadioButtonResult);
+		return ImpShowTaskDialog(*(AdTaskDialogImp**)r, hParent, bVerificationFlagChecked, nRadioButtonResult);
 	}
 
 	internal unsafe static int ShowTaskDialog(AdTaskDialog* r, HWND__* hParent, bool* bVerificationFlagChecked, int* nRadioButtonResult, bool* bExtraCheckBoxChecked)
@@ -523,67 +523,67 @@ internal partial class Module1
 
 	internal unsafe static char* GetTaskDialogText(AdTaskDialog* r)
 	{
-		return ms(*(AdTaskDialogImp**)r);
+		return ImpGetTaskDialogText(*(AdTaskDialogImp**)r);
 	}
 
 	internal unsafe static int SetTaskDialogMainIcon(AdTaskDialog* r, HICON__* hIcon)
 	{
-		return lh(*(AdTaskDialogImp**)r, hIcon);
+		return ImpSetTaskDialogMainIcon(*(AdTaskDialogImp**)r, hIcon);
 	}
 
 	internal unsafe static int SetTaskDialogId(AdTaskDialog* r, char* pszVal)
 	{
-		return lj(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogId(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogHelpTopic(AdTaskDialog* r, char* pszVal)
 	{
-		return ll(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogHelpTopic(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogCheckBoxText(AdTaskDialog* r, char* pszVal)
 	{
-		return lp(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogCheckBoxText(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogFooterHyperlink(AdTaskDialog* r, char* pszVal)
 	{
-		return le(*(AdTaskDialogImp**)r, pszVal);
+		return ImpSetTaskDialogFooterHyperlink(*(AdTaskDialogImp**)r, pszVal);
 	}
 
 	internal unsafe static int SetTaskDialogCommonButtons(AdTaskDialog* r, int val)
 	{
-		return lu(*(AdTaskDialogImp**)r, val);
+		return ImpSetTaskDialogCommonButtons(*(AdTaskDialogImp**)r, val);
 	}
 
 	internal unsafe static int SetTaskDialogButtons(AdTaskDialog* r, _TASKDIALOG_BUTTON* pButtons, int nButtons)
 	{
-		return lx(*(AdTaskDialogImp**)r, pButtons, nButtons);
+		return ImpSetTaskDialogButtons(*(AdTaskDialogImp**)r, pButtons, nButtons);
 	}
 
 	internal unsafe static int SetTaskDialogFooterIcon(AdTaskDialog* r, char* val)
 	{
-		return lz(*(AdTaskDialogImp**)r, val);
+		return ImpSetTaskDialogFooterIcon(*(AdTaskDialogImp**)r, val);
 	}
 
 	internal unsafe static int SetTaskDialogResource(AdTaskDialog* r, char* val)
 	{
-		return mb(*(AdTaskDialogImp**)r, val);
+		return ImpSetTaskDialogResource(*(AdTaskDialogImp**)r, val);
 	}
 
 	internal unsafe static int SetTaskDialogDefaultRadioButton(AdTaskDialog* r, int nId)
 	{
-		return md(*(AdTaskDialogImp**)r, nId);
+		return ImpSetTaskDialogDefaultRadioButton(*(AdTaskDialogImp**)r, nId);
 	}
 
 	internal unsafe static int SetTaskDialogWidth(AdTaskDialog* r, uint nVal)
 	{
-		return mi(*(AdTaskDialogImp**)r, nVal);
+		return ImpSetTaskDialogWidth(*(AdTaskDialogImp**)r, nVal);
 	}
 
 	internal unsafe static int ShowTaskDialog(AdTaskDialog* r, HWND__* hParent)
 	{
-		return mm(*(AdTaskDialogImp**)r, hParent);
+		return ImpShowTaskDialog(*(AdTaskDialogImp**)r, hParent);
 	}
 
 	internal unsafe static AdActiveTaskDialog* ConstructActiveTaskDialog(AdActiveTaskDialog* r)
@@ -767,7 +767,7 @@ internal partial class Module1
 
 	internal unsafe static int ImpShowTaskDialog(AdTaskDialogImp* r, HWND__* hParent, bool* bVerificationFlagChecked, int* nRadioButtonResult, bool* bExtraCheckBoxChecked)
 	{
-		return mn(r, hParent, bVerificationFlagChecked, nRadioButtonResult, bExtraCheckBoxChecked);
+		return ShowManagedTaskDialog(r, hParent, bVerificationFlagChecked, nRadioButtonResult, bExtraCheckBoxChecked);
 	}
 
 	internal unsafe static void ImpAttachDictionary(AdImpHideableDialogSettingsDictionary* r, Autodesk.Internal.Windows.HideableDialogSettingsDictionary dict)
@@ -1046,12 +1046,12 @@ internal partial class Module1
 			num = ulong.MaxValue;
 		}
 		void* result;
-		// Requests of 4096 bytes or more take the nz path and smaller ones use plain new. For
-		// example, 3000 chars is 6000 bytes and goes to nz, 100 chars is 200 bytes and goes to
-		// new, and 0 chars yields null with nothing allocated.
+		// Requests of 4096 bytes or more take the AllocateLargeBlock path and smaller ones use
+		// plain new. For example, 3000 chars is 6000 bytes and goes to AllocateLargeBlock, 100 chars
+		// is 200 bytes and goes to new, and 0 chars yields null with nothing allocated.
 		if (num >= 4096L)
 		{
-			result = nz(num);
+			result = AllocateLargeBlock(num);
 		}
 		else if (num != 0L)
 		{

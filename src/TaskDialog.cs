@@ -10,7 +10,7 @@ internal partial class Module1
 		return (Autodesk.Windows.TaskDialog)GCHandle.FromIntPtr((IntPtr)r->dialog).Target;
 	}
 
-	internal unsafe static AdTaskDialogImp* ks(AdTaskDialogImp* r, AdTaskDialog* owner)
+	internal unsafe static AdTaskDialogImp* ConstructTaskDialogImp(AdTaskDialogImp* r, AdTaskDialog* owner)
 	{
 		r->dialog = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(new Autodesk.Windows.TaskDialog()));
 		r->owner = owner;
@@ -19,7 +19,7 @@ internal partial class Module1
 		return r;
 	}
 
-	internal unsafe static void kt(AdTaskDialogImp* r)
+	internal unsafe static void DestructTaskDialogImp(AdTaskDialogImp* r)
 	{
 		if (r->text != null)
 		{
@@ -28,109 +28,109 @@ internal partial class Module1
 		GCHandle.FromIntPtr((IntPtr)r->dialog).Free();
 	}
 
-	internal unsafe static int ku(AdTaskDialogImp* r, int index)
+	internal unsafe static int ImpSetTaskDialogIndex(AdTaskDialogImp* r, int index)
 	{
 		GetTaskDialog(r).Index = index;
 		return 1;
 	}
 
-	internal unsafe static int kz(AdTaskDialogImp* r, int val)
+	internal unsafe static int ImpSetTaskDialogFlags(AdTaskDialogImp* r, int val)
 	{
 		GetTaskDialog(r).Flags = val;
 		return 1;
 	}
 
-	internal unsafe static int la(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogWindowTitle(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).WindowTitle = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lb(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogMainInstruction(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).MainInstruction = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lc(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogContentText(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).ContentText = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int ld(AdTaskDialogImp* r, int bVerification)
+	internal unsafe static int ImpSetTaskDialogVerification(AdTaskDialogImp* r, int bVerification)
 	{
 		GetTaskDialog(r).VerificationChecked = bVerification != 0;
 		return 1;
 	}
 
-	internal unsafe static int le(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogFooterHyperlink(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).FooterHyperlink = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lg(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogCollapsedControlText(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).CollapsedControlText = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lh(AdTaskDialogImp* r, HICON__* hIcon)
+	internal unsafe static int ImpSetTaskDialogMainIcon(AdTaskDialogImp* r, HICON__* hIcon)
 	{
 		GetTaskDialog(r).MainIcon = GetIcon(hIcon);
 		return 1;
 	}
 
-	internal unsafe static int lj(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogId(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).Id = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int ll(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogHelpTopic(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).HelpTopic = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int ln(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogFooterText(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).FooterText = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lo(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogVerificationText(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).VerificationText = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lp(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogCheckBoxText(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).ExtraCheckBoxText = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lr(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogExpandedInformation(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).ExpandedInformation = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int ls(AdTaskDialogImp* r, char* pszVal)
+	internal unsafe static int ImpSetTaskDialogExpandedControlText(AdTaskDialogImp* r, char* pszVal)
 	{
 		GetTaskDialog(r).ExpandedControlText = WcharToString(pszVal);
 		return 1;
 	}
 
-	internal unsafe static int lu(AdTaskDialogImp* r, int val)
+	internal unsafe static int ImpSetTaskDialogCommonButtons(AdTaskDialogImp* r, int val)
 	{
 		GetTaskDialog(r).CommonButtons = val;
 		return 1;
 	}
 
-	internal unsafe static int lx(AdTaskDialogImp* r, _TASKDIALOG_BUTTON* pButtons, int nButtons)
+	internal unsafe static int ImpSetTaskDialogButtons(AdTaskDialogImp* r, _TASKDIALOG_BUTTON* pButtons, int nButtons)
 	{
 		Autodesk.Windows.TaskDialog dialog = GetTaskDialog(r);
 		dialog.Buttons.Clear();
@@ -141,7 +141,7 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal unsafe static int ly(AdTaskDialogImp* r, _TASKDIALOG_BUTTON* pButtons, int nButtons)
+	internal unsafe static int ImpSetTaskDialogRadioButtons(AdTaskDialogImp* r, _TASKDIALOG_BUTTON* pButtons, int nButtons)
 	{
 		Autodesk.Windows.TaskDialog dialog = GetTaskDialog(r);
 		dialog.RadioButtons.Clear();
@@ -152,7 +152,7 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal unsafe static int lz(AdTaskDialogImp* r, char* val, HINSTANCE__* hInstance)
+	internal unsafe static int ImpSetTaskDialogFooterIcon(AdTaskDialogImp* r, char* val, HINSTANCE__* hInstance)
 	{
 		System.Drawing.Icon icon = GetIconFromResource(val, hInstance);
 		if (icon == null)
@@ -163,12 +163,12 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal unsafe static int lz(AdTaskDialogImp* r, char* val)
+	internal unsafe static int ImpSetTaskDialogFooterIcon(AdTaskDialogImp* r, char* val)
 	{
-		return lz(r, val, null);
+		return ImpSetTaskDialogFooterIcon(r, val, null);
 	}
 
-	internal unsafe static int mb(AdTaskDialogImp* r, char* val, HINSTANCE__* hInstance)
+	internal unsafe static int ImpSetTaskDialogResource(AdTaskDialogImp* r, char* val, HINSTANCE__* hInstance)
 	{
 		System.Drawing.Icon icon = GetIconFromResource(val, hInstance);
 		if (icon == null)
@@ -179,36 +179,36 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal unsafe static int mb(AdTaskDialogImp* r, char* val)
+	internal unsafe static int ImpSetTaskDialogResource(AdTaskDialogImp* r, char* val)
 	{
-		return mb(r, val, null);
+		return ImpSetTaskDialogResource(r, val, null);
 	}
 
-	internal unsafe static int md(AdTaskDialogImp* r, int nId)
+	internal unsafe static int ImpSetTaskDialogDefaultRadioButton(AdTaskDialogImp* r, int nId)
 	{
 		GetTaskDialog(r).DefaultRadioButton = nId;
 		return 1;
 	}
 
-	internal unsafe static int me(AdTaskDialogImp* r, int nId)
+	internal unsafe static int ImpSetTaskDialogDefaultButton(AdTaskDialogImp* r, int nId)
 	{
 		GetTaskDialog(r).DefaultButton = nId;
 		return 1;
 	}
 
-	internal unsafe static int mi(AdTaskDialogImp* r, uint nVal)
+	internal unsafe static int ImpSetTaskDialogWidth(AdTaskDialogImp* r, uint nVal)
 	{
 		GetTaskDialog(r).Width = nVal;
 		return 1;
 	}
 
-	internal unsafe static int ml(AdTaskDialogImp* r, long pCallbackData)
+	internal unsafe static int ImpSetTaskDialogCallbackData(AdTaskDialogImp* r, long pCallbackData)
 	{
 		r->callbackData = pCallbackData;
 		return 1;
 	}
 
-	internal unsafe static int mn(AdTaskDialogImp* r, HWND__* hParent, bool* bVerificationFlagChecked, int* nRadioButtonResult, bool* bExtraCheckBoxChecked)
+	internal unsafe static int ShowManagedTaskDialog(AdTaskDialogImp* r, HWND__* hParent, bool* bVerificationFlagChecked, int* nRadioButtonResult, bool* bExtraCheckBoxChecked)
 	{
 		Autodesk.Windows.TaskDialog dialog = GetTaskDialog(r);
 		dialog.Callback = TaskDialogCallbackXp;
@@ -229,19 +229,19 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static int mm(AdTaskDialogImp* r, HWND__* hParent, bool* bVerificationFlagChecked, int* nRadioButtonResult)
+	internal unsafe static int ImpShowTaskDialog(AdTaskDialogImp* r, HWND__* hParent, bool* bVerificationFlagChecked, int* nRadioButtonResult)
 	{
-		return mn(r, hParent, bVerificationFlagChecked, nRadioButtonResult, null);
+		return ShowManagedTaskDialog(r, hParent, bVerificationFlagChecked, nRadioButtonResult, null);
 	}
 
-	internal unsafe static int mm(AdTaskDialogImp* r, HWND__* hParent)
+	internal unsafe static int ImpShowTaskDialog(AdTaskDialogImp* r, HWND__* hParent)
 	{
-		return mn(r, hParent, null, null, null);
+		return ShowManagedTaskDialog(r, hParent, null, null, null);
 	}
 
-	internal unsafe static char* ms(AdTaskDialogImp* r)
+	internal unsafe static char* ImpGetTaskDialogText(AdTaskDialogImp* r)
 	{
-		// The buffer stays with the Imp until the next call or kt.
+		// The buffer stays with the Imp until the next call or DestructTaskDialogImp.
 		string text = GetTaskDialog(r).ContentText ?? "";
 		if (r->text != null)
 		{
@@ -256,12 +256,12 @@ internal partial class Module1
 		return r->text;
 	}
 
-	internal unsafe static void* nz(ulong p0)
+	internal unsafe static void* AllocateLargeBlock(ulong size)
 	{
-		return @new(p0);
+		return @new(size);
 	}
 
-	internal unsafe static int kw(AdTaskDialogImp* r, char* pszXamlFile, char* pszDictKey, TASKDIALOG_KEYVALUE* pKeyValues, int nKeyValues)
+	internal unsafe static int ImpLoadTaskDialogFromXaml(AdTaskDialogImp* r, char* pszXamlFile, char* pszDictKey, TASKDIALOG_KEYVALUE* pKeyValues, int nKeyValues)
 	{
 		IDictionary dictionary = System.Xaml.XamlServices.Load(WcharToString(pszXamlFile)) as IDictionary;
 		Autodesk.Windows.TaskDialog dialog = dictionary?[WcharToString(pszDictKey)] as Autodesk.Windows.TaskDialog;
