@@ -7,9 +7,9 @@ internal partial class Module1
 	internal static y VerificationHandler;
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mj(AdTaskDialogImp* r, Autodesk.Windows.ActiveTaskDialog dlg, Autodesk.Windows.TaskDialogCallbackArgs args)
+	internal unsafe static bool HandleTaskDialogCallback(AdTaskDialogImp* r, Autodesk.Windows.ActiveTaskDialog dlg, Autodesk.Windows.TaskDialogCallbackArgs args)
 	{
-		if (kq() == null)
+		if (GetTaskDialogVerificationHandler() == null)
 		{
 			return false;
 		}
@@ -31,13 +31,13 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mj(AdTaskDialogImp* r, HWND__* hwnd, uint msg, ulong wParam, long lParam)
+	internal unsafe static bool HandleTaskDialogCallback(AdTaskDialogImp* r, HWND__* hwnd, uint msg, ulong wParam, long lParam)
 	{
 		Autodesk.Windows.ActiveTaskDialog dlg = new Autodesk.Windows.ActiveTaskDialog(GetTaskDialog(r));
-		return mj(r, dlg, new Autodesk.Windows.TaskDialogCallbackArgs { Notification = (int)msg, ButtonId = (int)wParam });
+		return HandleTaskDialogCallback(r, dlg, new Autodesk.Windows.TaskDialogCallbackArgs { Notification = (int)msg, ButtonId = (int)wParam });
 	}
 
-	internal unsafe static AdImpActiveTaskDialog* mt(AdImpActiveTaskDialog* r, AdActiveTaskDialog* owner)
+	internal unsafe static AdImpActiveTaskDialog* ConstructActiveTaskDialogImp(AdImpActiveTaskDialog* r, AdActiveTaskDialog* owner)
 	{
 		AllocActiveDialogHandle(&r->dialog);
 		r->owner = owner;
@@ -45,7 +45,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mv(AdImpActiveTaskDialog* r, char* content)
+	internal unsafe static bool ImpSetActiveTaskDialogContent(AdImpActiveTaskDialog* r, char* content)
 	{
 		Autodesk.Windows.ActiveTaskDialog dialog = GetActiveDialog(&r->dialog);
 		if (dialog == null)
@@ -57,7 +57,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool mw(AdImpActiveTaskDialog* r, char* mainInstruction)
+	internal unsafe static bool ImpSetActiveTaskDialogMainInstruction(AdImpActiveTaskDialog* r, char* mainInstruction)
 	{
 		Autodesk.Windows.ActiveTaskDialog dialog = GetActiveDialog(&r->dialog);
 		if (dialog == null)
@@ -68,17 +68,17 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static void mx(AdImpActiveTaskDialog* r, int buttonId, [MarshalAs(UnmanagedType.U1)] bool enable)
+	internal unsafe static void ImpEnableActiveTaskDialogButton(AdImpActiveTaskDialog* r, int buttonId, [MarshalAs(UnmanagedType.U1)] bool enable)
 	{
 		GetActiveDialog(&r->dialog)?.EnableButton(buttonId, enable);
 	}
 
-	internal unsafe static void my(AdImpActiveTaskDialog* r, [MarshalAs(UnmanagedType.U1)] bool checkedState, [MarshalAs(UnmanagedType.U1)] bool setKeyboardFocusToCheckBox)
+	internal unsafe static void ImpSetActiveTaskDialogVerificationState(AdImpActiveTaskDialog* r, [MarshalAs(UnmanagedType.U1)] bool checkedState, [MarshalAs(UnmanagedType.U1)] bool setKeyboardFocusToCheckBox)
 	{
 		GetActiveDialog(&r->dialog)?.SetVerificationCheckBox(checkedState, setKeyboardFocusToCheckBox);
 	}
 
-	internal unsafe static AdTaskDialogVerificationHandler* kq()
+	internal unsafe static AdTaskDialogVerificationHandler* GetTaskDialogVerificationHandler()
 	{
 		fixed (y* handler = &VerificationHandler)
 		{
@@ -90,7 +90,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void kr(AdTaskDialogVerificationHandler* pVerification)
+	internal unsafe static void SetTaskDialogVerificationHandler(AdTaskDialogVerificationHandler* pVerification)
 	{
 		fixed (y* handler = &VerificationHandler)
 		{

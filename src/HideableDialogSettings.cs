@@ -2,9 +2,9 @@ using b;
 
 internal partial class Module1
 {
-	internal unsafe static AdHideableDialogSettingsDictionary* ey;
+	internal unsafe static AdHideableDialogSettingsDictionary* SettingsDictionaryInstance;
 
-	internal unsafe static AdHideableDialogSettingsDictionary* ka(AdHideableDialogSettingsDictionary* r)
+	internal unsafe static AdHideableDialogSettingsDictionary* ConstructSettingsDictionary(AdHideableDialogSettingsDictionary* r)
 	{
 		AdImpHideableDialogSettingsDictionary* imp = (AdImpHideableDialogSettingsDictionary*)@new(8uL);
 		InitSettingsHandle((u*)imp);

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-	internal unsafe static AdMessageBoxImp* ha(AdMessageBoxImp* r)
+	internal unsafe static AdMessageBoxImp* ConstructMessageBoxImp(AdMessageBoxImp* r)
 	{
 		// The two vtable slots sit in the block's last 16 bytes, so the block carries its own
 		// IMessageBox vtable.
@@ -15,7 +15,7 @@ internal partial class Module1
 		return r;
 	}
 
-	internal unsafe static void hb(AdMessageBoxImp* r)
+	internal unsafe static void DestructMessageBoxImp(AdMessageBoxImp* r)
 	{
 		GCHandle.FromIntPtr((IntPtr)r->messageBox).Free();
 	}

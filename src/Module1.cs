@@ -301,7 +301,7 @@ internal partial class Module1
 		{
 			if (ptr != null)
 			{
-				IMessageBox* created = (IMessageBox*)ha(ptr);
+				IMessageBox* created = (IMessageBox*)ConstructMessageBoxImp(ptr);
 				flag = true;
 				return created;
 			}
@@ -320,11 +320,11 @@ internal partial class Module1
 
 	internal unsafe static void DestroyMessageBox(MessageBoxProvider* r, IMessageBox* pMsgBox)
 	{
-		// A null pointer is ignored. Otherwise hb runs first and the 32-byte block allocated in
-		// CreateMessageBox is released.
+		// A null pointer is ignored. Otherwise DestructMessageBoxImp runs first and the 32-byte block
+		// allocated in CreateMessageBox is released.
 		if (pMsgBox != null)
 		{
-			hb((AdMessageBoxImp*)pMsgBox);
+			DestructMessageBoxImp((AdMessageBoxImp*)pMsgBox);
 			delete(pMsgBox, 32uL);
 		}
 	}
@@ -453,7 +453,7 @@ internal partial class Module1
 
 	internal unsafe static void EnableActiveTaskDialogButton(AdActiveTaskDialog* r, int buttonId, [MarshalAs(UnmanagedType.U1)] bool enable)
 	{
-		mx(*(AdImpActiveTaskDialog**)r, buttonId, enable);
+		ImpEnableActiveTaskDialogButton(*(AdImpActiveTaskDialog**)r, buttonId, enable);
 	}
 
 	internal unsafe static int SetTaskDialogFooterText(AdTaskDialog* r, char* pszVal)
@@ -588,14 +588,14 @@ internal partial class Module1
 
 	internal unsafe static AdActiveTaskDialog* ConstructActiveTaskDialog(AdActiveTaskDialog* r)
 	{
-		// The 24-byte size is the size of the active-dialog implementation, freed here only if mt
-		// throws.
+		// The 24-byte size is the size of the active-dialog implementation, freed here only if
+		// ConstructActiveTaskDialogImp throws.
 		AdImpActiveTaskDialog* ptr = (AdImpActiveTaskDialog*)@new(24uL);
 		bool flag = false;
 		AdImpActiveTaskDialog* ptr2;
 		try
 		{
-			ptr2 = ((ptr != null) ? mt(ptr, r) : null);
+			ptr2 = ((ptr != null) ? ConstructActiveTaskDialogImp(ptr, r) : null);
 			flag = true;
 		}
 		finally
@@ -612,18 +612,18 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SetActiveTaskDialogContent(AdActiveTaskDialog* r, char* content)
 	{
-		return mv(*(AdImpActiveTaskDialog**)r, content);
+		return ImpSetActiveTaskDialogContent(*(AdImpActiveTaskDialog**)r, content);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool SetActiveTaskDialogMainInstruction(AdActiveTaskDialog* r, char* mainInstruction)
 	{
-		return mw(*(AdImpActiveTaskDialog**)r, mainInstruction);
+		return ImpSetActiveTaskDialogMainInstruction(*(AdImpActiveTaskDialog**)r, mainInstruction);
 	}
 
 	internal unsafe static void SetActiveTaskDialogVerificationState(AdActiveTaskDialog* r, [MarshalAs(UnmanagedType.U1)] bool checkedState, [MarshalAs(UnmanagedType.U1)] bool setKeyboardFocusToCheckBox)
 	{
-		my(*(AdImpActiveTaskDialog**)r, checkedState, setKeyboardFocusToCheckBox);
+		ImpSetActiveTaskDialogVerificationState(*(AdImpActiveTaskDialog**)r, checkedState, setKeyboardFocusToCheckBox);
 	}
 
 	internal unsafe static int GetDialogResult(AdHideableDialogSettingsDictionary* r, char* pszId)
@@ -717,27 +717,28 @@ internal partial class Module1
 
 	internal unsafe static AdTaskDialogVerificationHandler* AdGetTaskDialogVerificationHandler()
 	{
-		return kq();
+		return GetTaskDialogVerificationHandler();
 	}
 
 	internal unsafe static void AdSetTaskDialogVerificationHandler(AdTaskDialogVerificationHandler* pVerification)
 	{
-		kr(pVerification);
+		SetTaskDialogVerificationHandler(pVerification);
 	}
 
 	internal unsafe static AdHideableDialogSettingsDictionary* GetSettingsDictionaryInstance()
 	{
-		// The first call creates the native wrapper, caches it in ey and binds it to the managed
-		// TaskDialog settings dictionary. Later calls return the same pointer.
-		if (ey == null)
+		// The first call creates the native wrapper, caches it in SettingsDictionaryInstance and binds
+		// it to the managed TaskDialog settings dictionary. Later calls return the same pointer.
+		if (SettingsDictionaryInstance == null)
 		{
 			AdHideableDialogSettingsDictionary* ptr = (AdHideableDialogSettingsDictionary*)@new(8uL);
 			bool flag = false;
 			AdHideableDialogSettingsDictionary* result;
 			try
 			{
-				// On an exception from ka the 8-byte block is freed in finally and ey stays unset.
-				result = ((ptr != null) ? ka(ptr) : null);
+				// On an exception from ConstructSettingsDictionary the 8-byte block is freed in finally
+				// and SettingsDictionaryInstance stays unset.
+				result = ((ptr != null) ? ConstructSettingsDictionary(ptr) : null);
 				flag = true;
 			}
 			finally
@@ -747,10 +748,10 @@ internal partial class Module1
 					delete(ptr, 8uL);
 				}
 			}
-			ey = result;
+			SettingsDictionaryInstance = result;
 			ImpAttachDictionary(*(AdImpHideableDialogSettingsDictionary**)result, Autodesk.Windows.TaskDialog.HideableDialogSettingsDictionary);
 		}
-		return ey;
+		return SettingsDictionaryInstance;
 	}
 
 	internal unsafe static int ApplyDefaultWindowTitle(char* pszTitle)
@@ -906,18 +907,18 @@ internal partial class Module1
 		{
 			return false;
 		}
-		return mj(ptr, dlg, args);
+		return HandleTaskDialogCallback(ptr, dlg, args);
 	}
 
 	internal unsafe static int TaskDialogCallbackVista(HWND__* hwnd, uint msg, ulong wParam, long lParam, long lpRefData)
 	{
 		// Without reference data there is no owner to forward to, so a negative error code is
-		// returned. Otherwise mj's boolean maps to 1 or 0.
+		// returned. Otherwise HandleTaskDialogCallback's boolean maps to 1 or 0.
 		if (lpRefData == 0L)
 		{
 			return -2147467261;
 		}
-		if (!mj((AdTaskDialogImp*)lpRefData, hwnd, msg, wParam, lParam))
+		if (!HandleTaskDialogCallback((AdTaskDialogImp*)lpRefData, hwnd, msg, wParam, lParam))
 		{
 			return 0;
 		}
