@@ -1129,7 +1129,7 @@ internal partial class Module1
 	internal static bool NeedsInitialization()
 	{
 		int result;
-		if ((ow() && !gc) || (ox() && !gi && 0 == (int)__scrt_current_native_startup_state))
+		if ((HasPerProcess() && !PerProcessInitialized) || (HasNative() && !NativeInitialized && 0 == (int)__scrt_current_native_startup_state))
 		{
 			result = 1;
 		}
@@ -1143,7 +1143,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool GetInitializationFlag()
 	{
-		return ga;
+		return InitializationComplete;
 	}
 
 	internal static void ResetAppDomainInitialized()
@@ -1185,7 +1185,7 @@ internal partial class Module1
 	internal unsafe static void InitializeDefaultDomain(LanguageSupport* r)
 	{
 		SetErrorMessage((ae*)r, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		pa();
+		InitializePerProcess();
 	}
 
 	[SecurityCritical]
@@ -1205,24 +1205,24 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int UninitializeDefaultDomain(void* cookie)
 	{
-		// Exit callbacks run first. The CRT is shut down and its startup state reset only when gf
-		// marks it as started here, and gf is cleared so a second call does not repeat _cexit.
+		// Exit callbacks run first. The CRT is shut down and its startup state reset only when
+		// NativeStartedHere is set, and it is cleared so a second call does not repeat _cexit.
 		_exit_callback();
-		gc = false;
-		if (gf)
+		PerProcessInitialized = false;
+		if (NativeStartedHere)
 		{
 			_cexit();
 			__scrt_current_native_startup_state = (__scrt_native_startup_state)0;
-			gf = false;
+			NativeStartedHere = false;
 		}
-		gi = false;
+		NativeInitialized = false;
 		return 0;
 	}
 
 	[PrePrepareMethod]
 	[SecurityCritical]
 	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
-	internal static void DomainUnload(object A_0, EventArgs A_1)
+	internal static void DomainUnload(object sender, EventArgs e)
 	{
 		// Exchange sets ExitHandled to 1 and returns the old value, so the exit work runs once
 		// even if unload fires more than once or on several threads. It is skipped when the domain
@@ -1230,12 +1230,12 @@ internal partial class Module1
 		if (AppDomainInitialized != 0 && 0 == Interlocked.Exchange(ref ExitHandled, 1))
 		{
 			// The decrement is taken before the exit callbacks run, so only the caller that drops
-			// gd to zero runs pr, once, after them.
-			int num = ((Interlocked.Decrement(ref gd) == 0) ? 1 : 0);
+			// LoadedDomainCount to zero runs UninitializeInDefaultDomain, once, after them.
+			int num = ((Interlocked.Decrement(ref LoadedDomainCount) == 0) ? 1 : 0);
 			RunAppExitCallbacks();
 			if ((byte)num != 0)
 			{
-				pr();
+				UninitializeInDefaultDomain();
 			}
 		}
 	}
@@ -1247,11 +1247,11 @@ internal partial class Module1
 	{
 		try
 		{
-			int num = ((Interlocked.Decrement(ref gd) == 0) ? 1 : 0);
+			int num = ((Interlocked.Decrement(ref LoadedDomainCount) == 0) ? 1 : 0);
 			RunAppExitCallbacks();
 			if (num != 0)
 			{
-				pr();
+				UninitializeInDefaultDomain();
 			}
 		}
 		catch (Exception exception)
@@ -1296,10 +1296,10 @@ internal partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref gd);
+				Interlocked.Increment(ref LoadedDomainCount);
 				flag = true;
 			}
-			po(r);
+			RunLoadStages(r);
 		}
 		catch (Exception innerException)
 		{
@@ -1364,7 +1364,7 @@ internal partial class Module1
 	internal unsafe static void SetLockObject(object value)
 	{
 		LockHandle = null;
-		qd(value);
+		AllocLockHandle(value);
 	}
 
 	[DebuggerStepThrough]
@@ -1373,7 +1373,7 @@ internal partial class Module1
 	internal static bool IsLockInitialized()
 	{
 		int result;
-		if (qe() == null)
+		if (GetLockObject() == null)
 		{
 			result = 0;
 		}
@@ -1406,7 +1406,7 @@ internal partial class Module1
 		// The lock is torn down only when the last reference is released.
 		if (LockRefCount == 0)
 		{
-			qf();
+			FreeLockHandle();
 		}
 	}
 
@@ -1414,14 +1414,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal static void EnterLock()
 	{
-		Monitor.Enter(qe());
+		Monitor.Enter(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
 	internal static void ExitLock()
 	{
-		Monitor.Exit(qe());
+		Monitor.Exit(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
@@ -1482,9 +1482,9 @@ internal partial class Module1
 			// 256 bytes hold 32 eight-byte function pointers, matching the size of 32. Begin and
 			// end start equal, meaning an empty list. The stored pointer is encoded and must be
 			// decoded before use.
-			gu = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
-			gy = gu;
-			gv = 32uL;
+			__onexitbegin_m = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32uL;
 			result = 1;
 		}
 		return result;

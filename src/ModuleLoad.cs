@@ -4,23 +4,23 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-	internal static bool gc;
+	internal static bool PerProcessInitialized;
 
-	internal static bool gi;
+	internal static bool NativeInitialized;
 
-	internal static bool ga;
+	internal static bool InitializationComplete;
 
-	internal static bool gf;
+	internal static bool NativeStartedHere;
 
-	internal static int gd;
+	internal static int LoadedDomainCount;
 
 	// Begin and end of the process exit list, encoded. Like __onexitbegin_app_domain they are
 	// void*: Mono cannot load a pointer-to-function-pointer type.
-	internal unsafe static void* gu;
+	internal unsafe static void* __onexitbegin_m;
 
-	internal unsafe static void* gy;
+	internal unsafe static void* __onexitend_m;
 
-	internal static ulong gv;
+	internal static ulong __exit_list_size_m;
 
 	internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 
@@ -41,7 +41,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void po(LanguageSupport* r)
+	internal unsafe static void RunLoadStages(LanguageSupport* r)
 	{
 		DefaultDomainFlag = AppDomain.CurrentDomain.IsDefaultAppDomain();
 		if (DefaultDomainFlag)
@@ -51,19 +51,19 @@ internal partial class Module1
 		_initatexit_app_domain();
 		InitializeUninitializer(r);
 		AppDomainInitialized = 1;
-		ga = true;
+		InitializationComplete = true;
 	}
 
-	internal static void pa()
+	internal static void InitializePerProcess()
 	{
-		if (!gc)
+		if (!PerProcessInitialized)
 		{
 			_initatexit_m();
-			gc = true;
+			PerProcessInitialized = true;
 		}
 	}
 
-	internal unsafe static void pr()
+	internal unsafe static void UninitializeInDefaultDomain()
 	{
 		UninitializeDefaultDomain(null);
 	}
@@ -91,12 +91,12 @@ internal partial class Module1
 
 	internal unsafe static void _exit_callback()
 	{
-		if (gu == null)
+		if (__onexitbegin_m == null)
 		{
 			return;
 		}
-		void** begin = (void**)DecodePointer(gu);
-		for (void** end = (void**)DecodePointer(gy); --end >= begin;)
+		void** begin = (void**)DecodePointer(__onexitbegin_m);
+		for (void** end = (void**)DecodePointer(__onexitend_m); --end >= begin;)
 		{
 			if (*end != null)
 			{
@@ -104,28 +104,28 @@ internal partial class Module1
 			}
 		}
 		Marshal.FreeHGlobal((IntPtr)begin);
-		gu = null;
-		gy = null;
-		gv = 0uL;
+		__onexitbegin_m = null;
+		__onexitend_m = null;
+		__exit_list_size_m = 0uL;
 		TerminateLock();
 	}
 
-	internal static bool ow()
+	internal static bool HasPerProcess()
 	{
 		return DefaultDomainFlag;
 	}
 
-	internal static bool ox()
+	internal static bool HasNative()
 	{
-		return !gf;
+		return !NativeStartedHere;
 	}
 
-	internal unsafe static void qd(object value)
+	internal unsafe static void AllocLockHandle(object value)
 	{
 		LockHandle = (void*)GCHandle.ToIntPtr(GCHandle.Alloc(value));
 	}
 
-	internal unsafe static object qe()
+	internal unsafe static object GetLockObject()
 	{
 		if (LockHandle == null)
 		{
@@ -134,7 +134,7 @@ internal partial class Module1
 		return GCHandle.FromIntPtr((IntPtr)LockHandle).Target;
 	}
 
-	internal unsafe static void qf()
+	internal unsafe static void FreeLockHandle()
 	{
 		GCHandle.FromIntPtr((IntPtr)LockHandle).Free();
 		LockHandle = null;

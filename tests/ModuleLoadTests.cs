@@ -17,7 +17,7 @@ public unsafe class ModuleLoadTests
 	public void LoadSetsUpTheDomainAndUnloadRunsTheExitWorkOnce()
 	{
 		Assert.Equal(1, Module1.AppDomainInitialized);
-		Assert.True(Module1.gc);
+		Assert.True(Module1.PerProcessInitialized);
 		Assert.True(Module1.IsLockInitialized());
 		void** end = (void**)Module1.DecodePointer(Module1.__onexitend_app_domain);
 		*end = (delegate*<void>)&CountExit;
@@ -26,10 +26,10 @@ public unsafe class ModuleLoadTests
 		ModuleUninitializer._ModuleUninitializer.RunHandlers(null, EventArgs.Empty);
 		Assert.Equal(1, Module1.ExitHandled);
 		Assert.Equal(1, exits);
-		Assert.False(Module1.gc);
-		Assert.True(Module1.gu == null && Module1.__onexitbegin_app_domain == null);
+		Assert.False(Module1.PerProcessInitialized);
+		Assert.True(Module1.__onexitbegin_m == null && Module1.__onexitbegin_app_domain == null);
 		Module1.DomainUnload(null, EventArgs.Empty);
-		Assert.Equal(0, Module1.gd);
+		Assert.Equal(0, Module1.LoadedDomainCount);
 		Assert.False(Module1.IsLockInitialized());
 	}
 
