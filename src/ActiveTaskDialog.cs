@@ -1,10 +1,10 @@
 using System.Runtime.InteropServices;
-using b;
+using HandleSlots;
 
 internal partial class Module1
 {
 	// The module's slot for the application's verification handler.
-	internal static y VerificationHandler;
+	internal static VerificationHandle VerificationHandler;
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HandleTaskDialogCallback(AdTaskDialogImp* r, Autodesk.Windows.ActiveTaskDialog dlg, Autodesk.Windows.TaskDialogCallbackArgs args)
@@ -18,7 +18,7 @@ internal partial class Module1
 		try
 		{
 			AssignActiveDialog(&active.imp->dialog, dlg);
-			fixed (y* handler = &VerificationHandler)
+			fixed (VerificationHandle* handler = &VerificationHandler)
 			{
 				return GetVerificationHandler(handler).Verify(&active, args.Notification, args.ButtonId, r->callbackData);
 			}
@@ -80,7 +80,7 @@ internal partial class Module1
 
 	internal unsafe static AdTaskDialogVerificationHandler* GetTaskDialogVerificationHandler()
 	{
-		fixed (y* handler = &VerificationHandler)
+		fixed (VerificationHandle* handler = &VerificationHandler)
 		{
 			if (*(void**)handler == null)
 			{
@@ -92,7 +92,7 @@ internal partial class Module1
 
 	internal unsafe static void SetTaskDialogVerificationHandler(AdTaskDialogVerificationHandler* pVerification)
 	{
-		fixed (y* handler = &VerificationHandler)
+		fixed (VerificationHandle* handler = &VerificationHandler)
 		{
 			if (*(void**)handler == null)
 			{

@@ -1,4 +1,4 @@
-using b;
+using HandleSlots;
 
 internal partial class Module1
 {
@@ -7,7 +7,7 @@ internal partial class Module1
 	internal unsafe static AdHideableDialogSettingsDictionary* ConstructSettingsDictionary(AdHideableDialogSettingsDictionary* r)
 	{
 		AdImpHideableDialogSettingsDictionary* imp = (AdImpHideableDialogSettingsDictionary*)@new(8uL);
-		InitSettingsHandle((u*)imp);
+		InitSettingsHandle((SettingsHandle*)imp);
 		r->imp = imp;
 		return r;
 	}

@@ -5,7 +5,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
-using b;
+using HandleSlots;
 using std;
 
 internal partial class Module1
@@ -675,7 +675,7 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static u* InitSettingsHandle(u* r)
+	internal unsafe static SettingsHandle* InitSettingsHandle(SettingsHandle* r)
 	{
 		*(void**)r = (void*)(nint)GCHandle.Alloc(null);
 		return r;
@@ -683,7 +683,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static void FreeActiveDialogHandle(v* r)
+	internal unsafe static void FreeActiveDialogHandle(ActiveDialogHandle* r)
 	{
 		// After Free the slot is zeroed, so a stale handle is never reused. Freeing twice without
 		// reallocating is not allowed.
@@ -773,7 +773,7 @@ internal partial class Module1
 
 	internal unsafe static void ImpAttachDictionary(AdImpHideableDialogSettingsDictionary* r, Autodesk.Internal.Windows.HideableDialogSettingsDictionary dict)
 	{
-		SetSettingsDictionary((u*)r, dict);
+		SetSettingsDictionary((SettingsHandle*)r, dict);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -781,7 +781,7 @@ internal partial class Module1
 	{
 		Autodesk.Internal.Windows.HideableDialogSettings value = null;
 		// Returns false and changes nothing when the id is not in the dictionary.
-		if (!GetSettingsDictionary((u*)r).TryGetValue(WcharToString(pszId), out value))
+		if (!GetSettingsDictionary((SettingsHandle*)r).TryGetValue(WcharToString(pszId), out value))
 		{
 			return false;
 		}
@@ -793,7 +793,7 @@ internal partial class Module1
 	internal unsafe static bool ImpSetDialogCategory(AdImpHideableDialogSettingsDictionary* r, char* pszId, char* pszValue)
 	{
 		Autodesk.Internal.Windows.HideableDialogSettings value = null;
-		if (!GetSettingsDictionary((u*)r).TryGetValue(WcharToString(pszId), out value))
+		if (!GetSettingsDictionary((SettingsHandle*)r).TryGetValue(WcharToString(pszId), out value))
 		{
 			return false;
 		}
@@ -805,7 +805,7 @@ internal partial class Module1
 	internal unsafe static bool ImpSetDialogApplication(AdImpHideableDialogSettingsDictionary* r, char* pszId, char* pszValue)
 	{
 		Autodesk.Internal.Windows.HideableDialogSettings value = null;
-		if (!GetSettingsDictionary((u*)r).TryGetValue(WcharToString(pszId), out value))
+		if (!GetSettingsDictionary((SettingsHandle*)r).TryGetValue(WcharToString(pszId), out value))
 		{
 			return false;
 		}
@@ -817,7 +817,7 @@ internal partial class Module1
 	internal unsafe static bool ImpSetDialogPreview(AdImpHideableDialogSettingsDictionary* r, char* pszId, char* pszValue)
 	{
 		Autodesk.Internal.Windows.HideableDialogSettings value = null;
-		if (!GetSettingsDictionary((u*)r).TryGetValue(WcharToString(pszId), out value))
+		if (!GetSettingsDictionary((SettingsHandle*)r).TryGetValue(WcharToString(pszId), out value))
 		{
 			return false;
 		}
@@ -830,7 +830,7 @@ internal partial class Module1
 		Autodesk.Internal.Windows.HideableDialogSettings value = null;
 		// An unknown id yields 0, the same as a stored result of 0, so callers cannot tell them
 		// apart here.
-		if (!GetSettingsDictionary((u*)r).TryGetValue(WcharToString(pszId), out value))
+		if (!GetSettingsDictionary((SettingsHandle*)r).TryGetValue(WcharToString(pszId), out value))
 		{
 			return 0;
 		}
@@ -841,7 +841,7 @@ internal partial class Module1
 	internal unsafe static bool ImpSetDialogResult(AdImpHideableDialogSettingsDictionary* r, char* pszId, int nResult)
 	{
 		Autodesk.Internal.Windows.HideableDialogSettings value = null;
-		if (!GetSettingsDictionary((u*)r).TryGetValue(WcharToString(pszId), out value))
+		if (!GetSettingsDictionary((SettingsHandle*)r).TryGetValue(WcharToString(pszId), out value))
 		{
 			return false;
 		}
@@ -852,7 +852,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool ImpContainsDialog(AdImpHideableDialogSettingsDictionary* r, char* pszId)
 	{
-		return GetSettingsDictionary((u*)r).ContainsKey(WcharToString(pszId));
+		return GetSettingsDictionary((SettingsHandle*)r).ContainsKey(WcharToString(pszId));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -882,7 +882,7 @@ internal partial class Module1
 		{
 			hideableDialogSettings.Preview = WcharToString(pszPreview);
 		}
-		GetSettingsDictionary((u*)r).Add(hideableDialogSettings);
+		GetSettingsDictionary((SettingsHandle*)r).Add(hideableDialogSettings);
 		return true;
 	}
 
@@ -926,7 +926,7 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Autodesk.Internal.Windows.HideableDialogSettingsDictionary GetSettingsDictionary(u* r)
+	internal unsafe static Autodesk.Internal.Windows.HideableDialogSettingsDictionary GetSettingsDictionary(SettingsHandle* r)
 	{
 		// This assumes the slot holds a live handle allocated by InitSettingsHandle.
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
@@ -935,7 +935,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static u* SetSettingsDictionary(u* r, Autodesk.Internal.Windows.HideableDialogSettingsDictionary t)
+	internal unsafe static SettingsHandle* SetSettingsDictionary(SettingsHandle* r, Autodesk.Internal.Windows.HideableDialogSettingsDictionary t)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		gCHandle.Target = t;
@@ -943,13 +943,13 @@ internal partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Autodesk.Windows.ActiveTaskDialog GetActiveDialog(v* r)
+	internal unsafe static Autodesk.Windows.ActiveTaskDialog GetActiveDialog(ActiveDialogHandle* r)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		return (Autodesk.Windows.ActiveTaskDialog)gCHandle.Target;
 	}
 
-	internal unsafe static v* AssignActiveDialog(v* s, v* r)
+	internal unsafe static ActiveDialogHandle* AssignActiveDialog(ActiveDialogHandle* s, ActiveDialogHandle* r)
 	{
 		// Copies the target from one handle slot to another. Both handles stay separately owned
 		// and must each be freed.
@@ -961,14 +961,14 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static v* AssignActiveDialog(v* r, Autodesk.Windows.ActiveTaskDialog t)
+	internal unsafe static ActiveDialogHandle* AssignActiveDialog(ActiveDialogHandle* r, Autodesk.Windows.ActiveTaskDialog t)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		gCHandle.Target = t;
 		return r;
 	}
 
-	internal unsafe static v* AllocActiveDialogHandle(v* r, Autodesk.Windows.ActiveTaskDialog t)
+	internal unsafe static ActiveDialogHandle* AllocActiveDialogHandle(ActiveDialogHandle* r, Autodesk.Windows.ActiveTaskDialog t)
 	{
 		*(void**)r = (void*)(nint)GCHandle.Alloc(t);
 		return r;
@@ -976,21 +976,21 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static v* AllocActiveDialogHandle(v* r)
+	internal unsafe static ActiveDialogHandle* AllocActiveDialogHandle(ActiveDialogHandle* r)
 	{
 		*(void**)r = (void*)(nint)GCHandle.Alloc(null);
 		return r;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static AdTaskDialogVerificationHandlerImp GetVerificationHandler(y* r)
+	internal unsafe static AdTaskDialogVerificationHandlerImp GetVerificationHandler(VerificationHandle* r)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		return (AdTaskDialogVerificationHandlerImp)gCHandle.Target;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static AdTaskDialogVerificationHandlerImp ReadVerificationHandler(y* r)
+	internal unsafe static AdTaskDialogVerificationHandlerImp ReadVerificationHandler(VerificationHandle* r)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		return (AdTaskDialogVerificationHandlerImp)gCHandle.Target;
@@ -998,7 +998,7 @@ internal partial class Module1
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal unsafe static y* AssignVerificationHandler(y* r, AdTaskDialogVerificationHandlerImp t)
+	internal unsafe static VerificationHandle* AssignVerificationHandler(VerificationHandle* r, AdTaskDialogVerificationHandlerImp t)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		gCHandle.Target = t;
@@ -1007,7 +1007,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeVerificationHandle(y* r)
+	internal unsafe static void FreeVerificationHandle(VerificationHandle* r)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		gCHandle.Free();
@@ -1016,27 +1016,27 @@ internal partial class Module1
 
 	[SecuritySafeCritical]
 	[DebuggerStepThrough]
-	internal unsafe static y* AllocVerificationHandle(y* r)
+	internal unsafe static VerificationHandle* AllocVerificationHandle(VerificationHandle* r)
 	{
 		*(void**)r = (void*)(nint)GCHandle.Alloc(null);
 		return r;
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static Autodesk.Windows.ActiveTaskDialog ReadActiveDialog(v* r)
+	internal unsafe static Autodesk.Windows.ActiveTaskDialog ReadActiveDialog(ActiveDialogHandle* r)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		return (Autodesk.Windows.ActiveTaskDialog)gCHandle.Target;
 	}
 
-	internal unsafe static ulong GetMaxSize(z* r)
+	internal unsafe static ulong GetMaxSize(wstring* r)
 	{
 		// This is ulong.MaxValue / 2 - 1, that is 2^63 - 2 elements, which keeps count * 2 in
 		// AllocateChars from reaching the saturation branch.
 		return ulong.MaxValue / 2 - 1;
 	}
 
-	internal unsafe static char* AllocateChars(ab* r, ulong _Count)
+	internal unsafe static char* AllocateChars(allocator* r, ulong _Count)
 	{
 		// The byte count is two per wide char. A count above long.MaxValue would wrap when
 		// doubled, so it saturates to ulong.MaxValue and the allocation fails instead of returning
@@ -1065,11 +1065,11 @@ internal partial class Module1
 		return (char*)result;
 	}
 
-	internal unsafe static void DestroyBuffer(aa._Bxty* r)
+	internal unsafe static void DestroyBuffer(_String_val._Bxty* r)
 	{
 	}
 
-	internal unsafe static void DestroyStorage(ac* r)
+	internal unsafe static void DestroyStorage(_Compressed_pair* r)
 	{
 	}
 
@@ -1184,7 +1184,7 @@ internal partial class Module1
 	[SecuritySafeCritical]
 	internal unsafe static void InitializeDefaultDomain(LanguageSupport* r)
 	{
-		SetErrorMessage((ae*)r, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetErrorMessage((ErrorMessageHandle*)r, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InitializePerProcess();
 	}
 
@@ -1192,7 +1192,7 @@ internal partial class Module1
 	[DebuggerStepThrough]
 	internal unsafe static void InitializeUninitializer(LanguageSupport* r)
 	{
-		SetErrorMessage((ae*)r, "The C++ module failed to load during registration for the unload events.\n");
+		SetErrorMessage((ErrorMessageHandle*)r, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterModuleUninitializer(DomainUnload);
 	}
 
@@ -1265,14 +1265,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static LanguageSupport* ConstructLanguageSupport(LanguageSupport* r)
 	{
-		AllocErrorMessageHandle((ae*)r);
+		AllocErrorMessageHandle((ErrorMessageHandle*)r);
 		return r;
 	}
 
 	[SecurityCritical]
 	internal unsafe static void DestructLanguageSupport(LanguageSupport* r)
 	{
-		FreeErrorMessageHandle((ae*)r);
+		FreeErrorMessageHandle((ErrorMessageHandle*)r);
 	}
 
 	[DebuggerStepThrough]
@@ -1286,7 +1286,7 @@ internal partial class Module1
 		{
 			// The message is set before each stage so a failure reports the stage that was
 			// running. The domain and uninitializer steps overwrite it with their own text.
-			SetErrorMessage((ae*)r, "The C++ module failed to load.\n");
+			SetErrorMessage((ErrorMessageHandle*)r, "The C++ module failed to load.\n");
 			// The increment sits in the finally of a constrained region so it cannot be cut off by
 			// an asynchronous abort. flag then tells the catch exactly whether Cleanup must undo
 			// it.
@@ -1309,12 +1309,12 @@ internal partial class Module1
 			}
 			// This always rethrows as a module-load exception carrying the most recent stage
 			// message and the original exception.
-			ThrowModuleLoadException(GetErrorMessage((ae*)r), innerException);
+			ThrowModuleLoadException(GetErrorMessage((ErrorMessageHandle*)r), innerException);
 		}
 	}
 
 	[SecuritySafeCritical]
-	internal unsafe static string GetErrorMessage(ae* r)
+	internal unsafe static string GetErrorMessage(ErrorMessageHandle* r)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		return (string)gCHandle.Target;
@@ -1322,7 +1322,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static ae* SetErrorMessage(ae* r, string t)
+	internal unsafe static ErrorMessageHandle* SetErrorMessage(ErrorMessageHandle* r, string t)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		gCHandle.Target = t;
@@ -1331,7 +1331,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecurityCritical]
-	internal unsafe static void FreeErrorMessageHandle(ae* r)
+	internal unsafe static void FreeErrorMessageHandle(ErrorMessageHandle* r)
 	{
 		GCHandle gCHandle = (GCHandle)new IntPtr(*(void**)r);
 		gCHandle.Free();
@@ -1340,7 +1340,7 @@ internal partial class Module1
 
 	[DebuggerStepThrough]
 	[SecuritySafeCritical]
-	internal unsafe static ae* AllocErrorMessageHandle(ae* r)
+	internal unsafe static ErrorMessageHandle* AllocErrorMessageHandle(ErrorMessageHandle* r)
 	{
 		*(void**)r = (void*)(nint)GCHandle.Alloc(null);
 		return r;

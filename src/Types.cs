@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using b;
+using HandleSlots;
 
 namespace System.Runtime.CompilerServices
 {
@@ -12,45 +12,45 @@ namespace System.Runtime.CompilerServices
 	}
 }
 
-namespace b
+namespace HandleSlots
 {
 	// GCHandle slots through which native blocks reach managed objects.
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct u
+	internal struct SettingsHandle
 	{
 	}
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct v
+	internal struct ActiveDialogHandle
 	{
 	}
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct y
+	internal struct VerificationHandle
 	{
 	}
 
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	internal struct ae
+	internal struct ErrorMessageHandle
 	{
 	}
 }
 
 namespace std
 {
-	internal struct z
+	internal struct wstring
 	{
 	}
 
-	internal struct ab
+	internal struct allocator
 	{
 	}
 
-	internal struct ac
+	internal struct _Compressed_pair
 	{
 	}
 
-	internal struct aa
+	internal struct _String_val
 	{
 		internal struct _Bxty
 		{
@@ -138,7 +138,7 @@ internal unsafe struct AdHideableDialogSettingsDictionary
 
 internal struct AdImpHideableDialogSettingsDictionary
 {
-	public u settings;
+	public SettingsHandle settings;
 }
 
 internal unsafe struct AdTaskDialog
@@ -166,7 +166,7 @@ internal unsafe struct AdTaskDialogImp
 [StructLayout(LayoutKind.Sequential, Size = 24)]
 internal unsafe struct AdImpActiveTaskDialog
 {
-	public v dialog;
+	public ActiveDialogHandle dialog;
 
 	public AdActiveTaskDialog* owner;
 }
@@ -179,7 +179,7 @@ internal unsafe struct AdTaskDialogVerificationHandler
 
 internal struct LanguageSupport
 {
-	public ae errorMessage;
+	public ErrorMessageHandle errorMessage;
 }
 
 internal unsafe class AdTaskDialogVerificationHandlerImp
