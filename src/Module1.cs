@@ -305,9 +305,8 @@ internal partial class Module1
 				flag = true;
 				return created;
 			}
-			IMessageBox* result = null;
 			flag = true;
-			return result;
+			return null;
 		}
 		finally
 		{
@@ -393,7 +392,7 @@ internal partial class Module1
 	{
 		AdTaskDialogImp* ptr = *(AdTaskDialogImp**)r;
 		// The slot is nulled after freeing, so a second destruct call does nothing.
-		if ((ulong)ptr != 0L)
+		if (ptr != null)
 		{
 			DestructTaskDialogImp(ptr);
 			delete(ptr, 472uL);
@@ -696,19 +695,18 @@ internal partial class Module1
 	{
 		// Icon.FromHandle does not take ownership, so the HICON is never destroyed through the
 		// returned Icon.
-		return System.Drawing.Icon.FromHandle((IntPtr)(void*)hIcon);
+		return System.Drawing.Icon.FromHandle((IntPtr)hIcon);
 	}
 
 	internal unsafe static HICON__* GetIcon(System.Drawing.Icon icon)
 	{
-		IntPtr handle = icon.Handle;
-		return (HICON__*)handle.ToPointer();
+		return (HICON__*)icon.Handle.ToPointer();
 	}
 
 	internal static int IsNullOrEmpty(string str)
 	{
 		// Returns 1 for null or empty and 0 otherwise, an int flag for native callers.
-		if (!(str == null) && !(str == ""))
+		if (str != null && str != "")
 		{
 			return 0;
 		}
@@ -860,25 +858,25 @@ internal partial class Module1
 	{
 		// A null or empty id is rejected before anything is created. The other fields are set only
 		// when non-null and non-empty, and are otherwise left at their defaults.
-		if (pszId == null || *(ushort*)pszId == 0)
+		if (pszId == null || *pszId == '\0')
 		{
 			return false;
 		}
 		Autodesk.Internal.Windows.HideableDialogSettings hideableDialogSettings = new Autodesk.Internal.Windows.HideableDialogSettings();
 		hideableDialogSettings.Id = WcharToString(pszId);
-		if (pszTitle != null && *(ushort*)pszTitle != 0)
+		if (pszTitle != null && *pszTitle != '\0')
 		{
 			hideableDialogSettings.Title = WcharToString(pszTitle);
 		}
-		if (pszCategory != null && *(ushort*)pszCategory != 0)
+		if (pszCategory != null && *pszCategory != '\0')
 		{
 			hideableDialogSettings.Category = WcharToString(pszCategory);
 		}
-		if (pszAppName != null && *(ushort*)pszAppName != 0)
+		if (pszAppName != null && *pszAppName != '\0')
 		{
 			hideableDialogSettings.Application = WcharToString(pszAppName);
 		}
-		if (pszPreview != null && *(ushort*)pszPreview != 0)
+		if (pszPreview != null && *pszPreview != '\0')
 		{
 			hideableDialogSettings.Preview = WcharToString(pszPreview);
 		}
@@ -894,7 +892,7 @@ internal partial class Module1
 			// Returns null when the icon is not found, so callers must check before use.
 			return null;
 		}
-		return System.Drawing.Icon.FromHandle((IntPtr)(void*)ptr);
+		return System.Drawing.Icon.FromHandle((IntPtr)ptr);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1102,17 +1100,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool __scrt_is_safe_for_managed_code()
 	{
-		int result;
 		// Reports true only when the native loader reason is above 1.
-		if (__scrt_native_dllmain_reason > 1)
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return (byte)result != 0;
+		return __scrt_native_dllmain_reason > 1;
 	}
 
 	[SecuritySafeCritical]
@@ -1128,16 +1117,8 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsInitialization()
 	{
-		int result;
-		if ((HasPerProcess() && !PerProcessInitialized) || (HasNative() && !NativeInitialized && 0 == (int)__scrt_current_native_startup_state))
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return (byte)result != 0;
+		return (HasPerProcess() && !PerProcessInitialized)
+			|| (HasNative() && !NativeInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.uninitialized);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1163,22 +1144,22 @@ internal partial class Module1
 
 	internal static void ResetPerProcessNativeProgress()
 	{
-		PerProcessNativeProgress = (Progress)0;
+		PerProcessNativeProgress = Progress.NotStarted;
 	}
 
 	internal static void ResetNativeInitProgress()
 	{
-		NativeInitProgress = (Progress)0;
+		NativeInitProgress = Progress.NotStarted;
 	}
 
 	internal static void ResetPerProcessVtableProgress()
 	{
-		PerProcessVtableProgress = (Progress)0;
+		PerProcessVtableProgress = Progress.NotStarted;
 	}
 
 	internal static void ResetVtableInitProgress()
 	{
-		VtableInitProgress = (Progress)0;
+		VtableInitProgress = Progress.NotStarted;
 	}
 
 	[SecuritySafeCritical]
@@ -1212,7 +1193,7 @@ internal partial class Module1
 		if (NativeStartedHere)
 		{
 			_cexit();
-			__scrt_current_native_startup_state = (__scrt_native_startup_state)0;
+			__scrt_current_native_startup_state = __scrt_native_startup_state.uninitialized;
 			NativeStartedHere = false;
 		}
 		NativeInitialized = false;
@@ -1231,9 +1212,9 @@ internal partial class Module1
 		{
 			// The decrement is taken before the exit callbacks run, so only the caller that drops
 			// LoadedDomainCount to zero runs UninitializeInDefaultDomain, once, after them.
-			int num = ((Interlocked.Decrement(ref LoadedDomainCount) == 0) ? 1 : 0);
+			bool lastDomain = Interlocked.Decrement(ref LoadedDomainCount) == 0;
 			RunAppExitCallbacks();
-			if ((byte)num != 0)
+			if (lastDomain)
 			{
 				UninitializeInDefaultDomain();
 			}
@@ -1247,9 +1228,9 @@ internal partial class Module1
 	{
 		try
 		{
-			int num = ((Interlocked.Decrement(ref LoadedDomainCount) == 0) ? 1 : 0);
+			bool lastDomain = Interlocked.Decrement(ref LoadedDomainCount) == 0;
 			RunAppExitCallbacks();
-			if (num != 0)
+			if (lastDomain)
 			{
 				UninitializeInDefaultDomain();
 			}
@@ -1353,8 +1334,7 @@ internal partial class Module1
 		// Returns null rather than a boxed empty handle when no lock handle is stored.
 		if (LockHandle != null)
 		{
-			IntPtr value = new IntPtr(LockHandle);
-			return (System.ValueType)GCHandle.FromIntPtr(value);
+			return GCHandle.FromIntPtr(new IntPtr(LockHandle));
 		}
 		return null;
 	}
@@ -1372,16 +1352,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsLockInitialized()
 	{
-		int result;
-		if (GetLockObject() == null)
-		{
-			result = 0;
-		}
-		else
-		{
-			result = 1;
-		}
-		return (byte)result != 0;
+		return GetLockObject() != null;
 	}
 
 	[DebuggerStepThrough]
@@ -1474,15 +1445,14 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_m()
 	{
-		bool flag = true;
 		int result = 0;
 		// Returns 0 and leaves the list untouched when the lock could not be set up.
-		if (InitializeLock() == flag)
+		if (InitializeLock())
 		{
 			// 256 bytes hold 32 eight-byte function pointers, matching the size of 32. Begin and
 			// end start equal, meaning an empty list. The stored pointer is encoded and must be
 			// decoded before use.
-			__onexitbegin_m = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
+			__onexitbegin_m = EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
 			__onexitend_m = __onexitbegin_m;
 			__exit_list_size_m = 32uL;
 			result = 1;
@@ -1494,11 +1464,10 @@ internal partial class Module1
 	[SecurityCritical]
 	internal unsafe static int _initatexit_app_domain()
 	{
-		bool flag = true;
 		// Unlike _initatexit_m, this reports 1 even when the lock was not initialised.
-		if (InitializeLock() == flag)
+		if (InitializeLock())
 		{
-			__onexitbegin_app_domain = (delegate*<void>*)EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
+			__onexitbegin_app_domain = EncodePointer(Marshal.AllocHGlobal(256).ToPointer());
 			__onexitend_app_domain = __onexitbegin_app_domain;
 			__exit_list_size_app_domain = 32uL;
 		}
