@@ -210,85 +210,85 @@ internal partial class Module1
 
 	internal static int ConvertButtons(Autodesk.UICore.AdMessageBox.StandardButton btn)
 	{
-		int num = 0;
-		int num2 = 0;
+		int result = 0;
+		int bit = 0;
 		do
 		{
 			// Returns the input unchanged in every case. Values 1, 2, 4, 8, 16 and 32 map to
 			// themselves, any other nonzero value takes the default branch, and 0 never enters the
 			// switch.
-			if (((1 << num2) & (int)btn) != 0)
+			if (((1 << bit) & (int)btn) != 0)
 			{
 				// The switch tests the whole value, not the current bit. So a combination such as
 				// 3 (2 is not a case here) returns 3 at once through the default branch.
 				switch ((int)btn - 1)
 				{
 				case 0:
-					num |= 1;
+					result |= 1;
 					break;
 				case 1:
-					num |= 2;
+					result |= 2;
 					break;
 				case 3:
-					num |= 4;
+					result |= 4;
 					break;
 				case 7:
-					num |= 8;
+					result |= 8;
 					break;
 				case 15:
-					num |= 0x10;
+					result |= 0x10;
 					break;
 				case 31:
-					num |= 0x20;
+					result |= 0x20;
 					break;
 				default:
 					return (int)btn;
 				}
 			}
 		}
-		while (++num2 < 32);
-		return num;
+		while (++bit < 32);
+		return result;
 	}
 
 	internal static int ConvertButtons(int btn)
 	{
-		int num = 0;
-		int num2 = 0;
+		int result = 0;
+		int bit = 0;
 		do
 		{
 			// Bits 0 to 5 copy to the same bit of the result, and any higher bit returns btn
 			// whole. For example, 5 gives 1|4 = 5, and 0x45 hits bit 6 and returns 0x45. Either
 			// way the result equals btn.
-			int num3 = 1 << num2;
-			if ((num3 & btn) != 0)
+			int mask = 1 << bit;
+			if ((mask & btn) != 0)
 			{
-				switch (num3 - 1)
+				switch (mask - 1)
 				{
 				case 0:
-					num |= 1;
+					result |= 1;
 					break;
 				case 1:
-					num |= 2;
+					result |= 2;
 					break;
 				case 3:
-					num |= 4;
+					result |= 4;
 					break;
 				case 7:
-					num |= 8;
+					result |= 8;
 					break;
 				case 15:
-					num |= 0x10;
+					result |= 0x10;
 					break;
 				case 31:
-					num |= 0x20;
+					result |= 0x20;
 					break;
 				default:
 					return btn;
 				}
 			}
 		}
-		while (++num2 < 32);
-		return num;
+		while (++bit < 32);
+		return result;
 	}
 
 	internal unsafe static IMessageBox* CreateMessageBox(MessageBoxProvider* r)
@@ -1039,22 +1039,22 @@ internal partial class Module1
 		// The byte count is two per wide char. A count above long.MaxValue would wrap when
 		// doubled, so it saturates to ulong.MaxValue and the allocation fails instead of returning
 		// a short buffer.
-		ulong num = _Count * 2;
+		ulong byteCount = _Count * 2;
 		if (long.MaxValue < _Count)
 		{
-			num = ulong.MaxValue;
+			byteCount = ulong.MaxValue;
 		}
 		void* result;
 		// Requests of 4096 bytes or more take the AllocateLargeBlock path and smaller ones use
 		// plain new. For example, 3000 chars is 6000 bytes and goes to AllocateLargeBlock, 100 chars
 		// is 200 bytes and goes to new, and 0 chars yields null with nothing allocated.
-		if (num >= 4096L)
+		if (byteCount >= 4096L)
 		{
-			result = AllocateLargeBlock(num);
+			result = AllocateLargeBlock(byteCount);
 		}
-		else if (num != 0L)
+		else if (byteCount != 0L)
 		{
-			result = @new(num);
+			result = @new(byteCount);
 		}
 		else
 		{
